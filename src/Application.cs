@@ -77,6 +77,15 @@ namespace KompasImport
 			return true;
 		}
 
+		/// <summary>
+		/// Shows the text in a message box with an OK button, under the plug-in's name; icon is a
+		/// MessageBoxIcon value (48 is the warning icon).
+		/// </summary>
+		private static void MsgBox(string text, int icon)
+		{
+			System.Windows.Forms.MessageBox.Show(text, StringResources.Get("IDS_AppName"), System.Windows.Forms.MessageBoxButtons.OK, (System.Windows.Forms.MessageBoxIcon)icon);
+		}
+
 		[return: MarshalAs(UnmanagedType.U1)]
 		protected internal bool UnregisterExportLib()
 		{
