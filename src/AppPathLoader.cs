@@ -85,6 +85,7 @@ namespace KompasImport
 						flag = false;
 						break;
 					}
+					rk.Close();
 				}
 				index++;
 			}
@@ -151,9 +152,11 @@ namespace KompasImport
 											kernels.Add(kernelInfo);
 										}
 									}
+									cadBuid.Close();
 								}
 							}
 						}
+						cadVersionKey.Close();
 					}
 				}
 			}

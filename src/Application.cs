@@ -55,11 +55,13 @@ namespace KompasImport
 				string name = System.IO.Path.Combine(strKompasRegPathAddIns, m_sExportLibName);
 				// CreateSubKey opens the key if it already exists, so calling this twice leaves a
 				// single entry holding the latest Path and AutoConnect values.
-				RegistryKey registryKey = Registry.CurrentUser.CreateSubKey(name);
-				registryKey.SetValue("Path", text);
-				// The value is stored as a DWORD of 1, which asks the host package to load the
-				// library automatically when it starts.
-				registryKey.SetValue("AutoConnect", 1);
+				using (RegistryKey registryKey = Registry.CurrentUser.CreateSubKey(name))
+				{
+					registryKey.SetValue("Path", text);
+					// The value is stored as a DWORD of 1, which asks the host package to load the
+					// library automatically when it starts.
+					registryKey.SetValue("AutoConnect", 1);
+				}
 			}
 			catch (Exception ex)
 			{
