@@ -48,46 +48,42 @@ namespace KompasImport
 		public static string GetAlternativeCadX32Path()
 		{
 			int index;
-			System.Collections.Generic.List<string> strArrays = new System.Collections.Generic.List<string>();
+			System.Collections.Generic.List<string> vendorKeyPaths = new System.Collections.Generic.List<string>();
 			string alternativePath = string.Empty;
-			RegistryKey rk;
+			RegistryKey vendorKey;
 			// Cleared on the first match so the second registry view is not searched.
-			bool flag = true;
-			strArrays.Add(@"Software\Top Systems\");
-			strArrays.Add(@"Software\Wow6432Node\Top Systems\");
-			for (index = 0; index < strArrays.Count; )
+			bool searching = true;
+			vendorKeyPaths.Add(@"Software\Top Systems\");
+			vendorKeyPaths.Add(@"Software\Wow6432Node\Top Systems\");
+			for (index = 0; index < vendorKeyPaths.Count; index++)
 			{
-				if (!flag)
+				if (!searching)
 				{
 					break;
 				}
-				string str = strArrays[index];
-				rk = Registry.LocalMachine.OpenSubKey(str, RegistryKeyPermissionCheck.ReadSubTree, RegistryRights.ExecuteKey);
-				if (rk != null)
+				string vendorKeyPath = vendorKeyPaths[index];
+				vendorKey = Registry.LocalMachine.OpenSubKey(vendorKeyPath, RegistryKeyPermissionCheck.ReadSubTree, RegistryRights.ExecuteKey);
+				if (vendorKey != null)
 				{
-					System.Collections.Generic.List<AppPathLoader.CadPathInfo> allKernels = AppPathLoader.EnumAllKernelInRegistryKey(rk);
+					System.Collections.Generic.List<AppPathLoader.CadPathInfo> allKernels = AppPathLoader.EnumAllKernelInRegistryKey(vendorKey);
 					string dir = Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath);
-					string slash = "\\";
 					// The reference version comes from the kernel DLL beside the running
 					// executable. GetVersionInfo throws if that file is missing.
-					FileVersionInfo info = FileVersionInfo.GetVersionInfo(dir + slash + AppPathLoader._kernelFileName);
+					FileVersionInfo runningKernelInfo = FileVersionInfo.GetVersionInfo(dir + "\\" + AppPathLoader._kernelFileName);
 					foreach (AppPathLoader.CadPathInfo kernel in allKernels)
 					{
-						if (!AppPathLoader.CompareVersionInfo(FileVersionInfo.GetVersionInfo(kernel.Path), info))
+						if (!AppPathLoader.CompareVersionInfo(FileVersionInfo.GetVersionInfo(kernel.Path), runningKernelInfo))
 						{
 							continue;
 						}
-						alternativePath = kernel.Path;
-						string newValue = "";
 						// Strips the file name and keeps the directory with its trailing
 						// separator, e.g. "C:\X\TFlexKernel.dll" becomes "C:\X\".
-						alternativePath = alternativePath.Replace(AppPathLoader._kernelFileName, newValue);
-						flag = false;
+						alternativePath = kernel.Path.Replace(AppPathLoader._kernelFileName, "");
+						searching = false;
 						break;
 					}
-					rk.Close();
+					vendorKey.Close();
 				}
-				index++;
 			}
 			return alternativePath;
 		}
@@ -116,7 +112,7 @@ namespace KompasImport
 			for (int index = 0; index < subKeyNames.Length; index++)
 			{
 				string subKeyName = subKeyNames[index];
-				string keyName = subKeyName.ToString().ToLower();
+				string keyName = subKeyName.ToLower();
 				if (keyName.Contains("cad") && !keyName.Contains("x64"))
 				{
 					RegistryKey cadVersionKey = registryKey.OpenSubKey(subKeyName, RegistryKeyPermissionCheck.ReadSubTree, RegistryRights.ExecuteKey);
@@ -128,12 +124,12 @@ namespace KompasImport
 							string cadBuildName = subSubKeyNames[i];
 							if (!string.IsNullOrEmpty(cadBuildName))
 							{
-								RegistryKey cadBuid = cadVersionKey.OpenSubKey(cadBuildName, RegistryKeyPermissionCheck.ReadSubTree, RegistryRights.ExecuteKey);
-								if (cadBuid != null)
+								RegistryKey cadBuildKey = cadVersionKey.OpenSubKey(cadBuildName, RegistryKeyPermissionCheck.ReadSubTree, RegistryRights.ExecuteKey);
+								if (cadBuildKey != null)
 								{
 									// A missing value falls back to empty, and that build is
 									// skipped.
-									string setupPath = cadBuid.GetValue(AppPathLoader._setupPathKey, string.Empty).ToString();
+									string setupPath = cadBuildKey.GetValue(AppPathLoader._setupPathKey, string.Empty).ToString();
 									if (!string.IsNullOrEmpty(setupPath))
 									{
 										FileInfo kernelFileInfo = new FileInfo(Path.Combine(setupPath, AppPathLoader._kernelFileName));
@@ -152,7 +148,7 @@ namespace KompasImport
 											kernels.Add(kernelInfo);
 										}
 									}
-									cadBuid.Close();
+									cadBuildKey.Close();
 								}
 							}
 						}
@@ -163,7 +159,7 @@ namespace KompasImport
 			return kernels;
 		}
 		
-		protected virtual void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool A_0)
+		protected virtual void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing)
 		{
 		}
 		public void Dispose()
@@ -178,9 +174,9 @@ namespace KompasImport
 			/// </summary>
 			public string Path;
 			public bool Has3DLib;
-			public CadPathInfo(string _Path)
+			public CadPathInfo(string path)
 			{
-				this.Path = _Path;
+				this.Path = path;
 			}
 			public CadPathInfo()
 			{
