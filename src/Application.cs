@@ -51,13 +51,13 @@ namespace KompasImport
 				catch (Exception)
 				{
 				}
-				string text = Module1.GetExportLibPath(m_sExportLibName);
-				string name = System.IO.Path.Combine(strKompasRegPathAddIns, m_sExportLibName);
+				string exportLibPath = Module1.GetExportLibPath(m_sExportLibName);
+				string keyName = System.IO.Path.Combine(strKompasRegPathAddIns, m_sExportLibName);
 				// CreateSubKey opens the key if it already exists, so calling this twice leaves a
 				// single entry holding the latest Path and AutoConnect values.
-				using (RegistryKey registryKey = Registry.CurrentUser.CreateSubKey(name))
+				using (RegistryKey registryKey = Registry.CurrentUser.CreateSubKey(keyName))
 				{
-					registryKey.SetValue("Path", text);
+					registryKey.SetValue("Path", exportLibPath);
 					// The value is stored as a DWORD of 1, which asks the host package to load the
 					// library automatically when it starts.
 					registryKey.SetValue("AutoConnect", 1);
@@ -68,9 +68,7 @@ namespace KompasImport
 				// Any failure while creating the key or writing its values is shown to the user
 				// with the exception text and reported as false; nothing written before the
 				// failure is rolled back.
-				string text2 = ex.Message;
-				string text3 = " ";
-				MsgBox(StringResources.Get("IDS_KompasAppRegError") + text3 + text2, 48);
+				MsgBox(StringResources.Get("IDS_KompasAppRegError") + " " + ex.Message, System.Windows.Forms.MessageBoxIcon.Warning);
 				return false;
 			}
 			// Keeps this instance reachable until registration has finished, so it cannot be
@@ -80,12 +78,11 @@ namespace KompasImport
 		}
 
 		/// <summary>
-		/// Shows the text in a message box with an OK button, under the plug-in's name; icon is a
-		/// MessageBoxIcon value (48 is the warning icon).
+		/// Shows the text in a message box with an OK button, under the plug-in's name.
 		/// </summary>
-		private static void MsgBox(string text, int icon)
+		private static void MsgBox(string text, System.Windows.Forms.MessageBoxIcon icon)
 		{
-			System.Windows.Forms.MessageBox.Show(text, StringResources.Get("IDS_AppName"), System.Windows.Forms.MessageBoxButtons.OK, (System.Windows.Forms.MessageBoxIcon)icon);
+			System.Windows.Forms.MessageBox.Show(text, StringResources.Get("IDS_AppName"), System.Windows.Forms.MessageBoxButtons.OK, icon);
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -96,10 +93,10 @@ namespace KompasImport
 				// Both the standard and the HOME editions' add-in keys are cleared, no matter
 				// which one was registered; passing false means a key that does not exist is not
 				// an error.
-				string name = System.IO.Path.Combine("Software\\ASCON\\KOMPAS-3D\\AddIns", m_sExportLibName);
-				Registry.CurrentUser.DeleteSubKey(name, false);
-				string name2 = System.IO.Path.Combine("Software\\ASCON\\KOMPAS-3D HOME\\AddIns", m_sExportLibName);
-				Registry.CurrentUser.DeleteSubKey(name2, false);
+				string keyName = System.IO.Path.Combine("Software\\ASCON\\KOMPAS-3D\\AddIns", m_sExportLibName);
+				Registry.CurrentUser.DeleteSubKey(keyName, false);
+				string homeKeyName = System.IO.Path.Combine("Software\\ASCON\\KOMPAS-3D HOME\\AddIns", m_sExportLibName);
+				Registry.CurrentUser.DeleteSubKey(homeKeyName, false);
 			}
 			catch (Exception)
 			{
@@ -204,14 +201,14 @@ namespace NativeModuleSupport
 		{
 			// Missing inner or nested exceptions are printed as empty sections rather than causing
 			// a null dereference.
-			string text = ((base.InnerException != null) ? base.InnerException.ToString() : string.Empty);
-			string text2 = ((this.NestedException != null) ? this.NestedException.ToString() : string.Empty);
+			string innerText = ((base.InnerException != null) ? base.InnerException.ToString() : string.Empty);
+			string nestedText = ((this.NestedException != null) ? this.NestedException.ToString() : string.Empty);
 			return string.Format(formatString, new object[4]
 			{
 				base.GetType(),
 				(Message != null) ? Message : string.Empty,
-				text,
-				text2
+				innerText,
+				nestedText
 			});
 		}
 
@@ -330,19 +327,19 @@ internal struct NativeStateBlock
 	private long _data;
 
 	[SpecialName]
-	public unsafe static void Assign(NativeStateBlock* A_0, NativeStateBlock* A_1)
+	public unsafe static void Assign(NativeStateBlock* destination, NativeStateBlock* source)
 	{
 		// A null destination is skipped without any call; the source is passed through unchecked.
-		if (A_0 != null)
+		if (destination != null)
 		{
-			Module1.NativeStateBlockAssign(A_0, A_1);
+			Module1.NativeStateBlockAssign(destination, source);
 		}
 	}
 
 	[SpecialName]
-	public unsafe static void Destroy(NativeStateBlock* A_0)
+	public unsafe static void Destroy(NativeStateBlock* block)
 	{
-		Module1.NativeStateBlockDestroy(A_0);
+		Module1.NativeStateBlockDestroy(block);
 	}
 }
 [StructLayout(LayoutKind.Sequential, Size = 8)]
@@ -352,20 +349,20 @@ internal struct _bstr_t
 	private long _data;
 
 	[SpecialName]
-	public unsafe static void Assign(_bstr_t* A_0, _bstr_t* A_1)
+	public unsafe static void Assign(_bstr_t* destination, _bstr_t* source)
 	{
 		// A null destination is skipped without any call, in the same way as
 		// NativeStateBlock.Assign.
-		if (A_0 != null)
+		if (destination != null)
 		{
-			Module1.BstrAssign(A_0, A_1);
+			Module1.BstrAssign(destination, source);
 		}
 	}
 
 	[SpecialName]
-	public unsafe static void Destroy(_bstr_t* A_0)
+	public unsafe static void Destroy(_bstr_t* block)
 	{
-		Module1.BstrDestroy(A_0);
+		Module1.BstrDestroy(block);
 	}
 }
 [StructLayout(LayoutKind.Sequential, Size = 33)]
