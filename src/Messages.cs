@@ -62,12 +62,12 @@ namespace KompasImport
 			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
 		}
 		/// <summary>
-		/// A_0 is true for an explicit Dispose call. Owned components are released first, and
+		/// disposing is true for an explicit Dispose call. Owned components are released first, and
 		/// base.Dispose still runs through finally if that fails.
 		/// </summary>
-		protected override void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool A_0)
+		protected override void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing)
 		{
-			if (A_0) 
+			if (disposing) 
 			{
 				try 
 				{
@@ -75,12 +75,12 @@ namespace KompasImport
 				}
 				finally
 				{
-					base.Dispose( A_0 );
+					base.Dispose( disposing );
 				}
 			} 
 			else
 			{
-				base.Dispose( A_0 );
+				base.Dispose( disposing );
 			}
 		}
 	}
