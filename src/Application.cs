@@ -27,12 +27,12 @@ namespace KompasImport
 		}
 
 		/// <summary>
-		/// Hands the native server pointer back to Module1 and then clears the field, so a later
+		/// Hands the native server pointer back to NativeModule and then clears the field, so a later
 		/// call passes null instead of a freed pointer.
 		/// </summary>
 		protected internal unsafe void UnloadKompasServer()
 		{
-			Module1.UnloadKompasServer(m_pKompasServer);
+			NativeModule.UnloadKompasServer(m_pKompasServer);
 			m_pKompasServer = null;
 		}
 
@@ -51,7 +51,7 @@ namespace KompasImport
 				catch (Exception)
 				{
 				}
-				string exportLibPath = Module1.GetExportLibPath(m_sExportLibName);
+				string exportLibPath = NativeModule.GetExportLibPath(m_sExportLibName);
 				string keyName = System.IO.Path.Combine(strKompasRegPathAddIns, m_sExportLibName);
 				// CreateSubKey opens the key if it already exists, so calling this twice leaves a
 				// single entry holding the latest Path and AutoConnect values.
@@ -72,7 +72,7 @@ namespace KompasImport
 				return false;
 			}
 			// Keeps this instance reachable until registration has finished, so it cannot be
-			// collected while the native call made through Module1 is still using its fields.
+			// collected while the native call made through NativeModule is still using its fields.
 			GC.KeepAlive(this);
 			return true;
 		}
@@ -332,14 +332,14 @@ internal struct NativeStateBlock
 		// A null destination is skipped without any call; the source is passed through unchecked.
 		if (destination != null)
 		{
-			Module1.NativeStateBlockAssign(destination, source);
+			NativeModule.NativeStateBlockAssign(destination, source);
 		}
 	}
 
 	[SpecialName]
 	public unsafe static void Destroy(NativeStateBlock* block)
 	{
-		Module1.NativeStateBlockDestroy(block);
+		NativeModule.NativeStateBlockDestroy(block);
 	}
 }
 [StructLayout(LayoutKind.Sequential, Size = 8)]
@@ -355,14 +355,14 @@ internal struct _bstr_t
 		// NativeStateBlock.Assign.
 		if (destination != null)
 		{
-			Module1.BstrAssign(destination, source);
+			NativeModule.BstrAssign(destination, source);
 		}
 	}
 
 	[SpecialName]
 	public unsafe static void Destroy(_bstr_t* block)
 	{
-		Module1.BstrDestroy(block);
+		NativeModule.BstrDestroy(block);
 	}
 }
 [StructLayout(LayoutKind.Sequential, Size = 33)]

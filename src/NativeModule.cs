@@ -5,7 +5,7 @@ using KompasImport;
 /// <summary>
 /// The native module's functions that Application and the global value blocks call.
 /// </summary>
-internal static class Module1
+internal static class NativeModule
 {
 	/// <summary>
 	/// Frees the native server block; a null pointer does nothing.
