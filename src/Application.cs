@@ -27,8 +27,8 @@ namespace KompasImport
 		}
 
 		/// <summary>
-		/// Hands the native server pointer back to NativeModule and then clears the field, so a later
-		/// call passes null instead of a freed pointer.
+		/// Hands the native server pointer back to NativeModule and then clears the field, so a
+		/// later call passes null instead of a freed pointer.
 		/// </summary>
 		protected internal unsafe void UnloadKompasServer()
 		{
